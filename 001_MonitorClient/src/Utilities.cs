@@ -111,6 +111,8 @@ public static class Utilities
     }
     [DllImport("gdi32.dll", EntryPoint = "CreateDC", CharSet = CharSet.Unicode)]
     static extern IntPtr CreateDC(string lpszDriver, string lpszDevice, string lpszOutput, IntPtr lpInitData);
+    [DllImport("gdi32.dll", EntryPoint = "DeleteDC")]
+    static extern bool DeleteDC(IntPtr hdc);
 
     /// <summary>
     /// Returns the ratio of physical to logical vertical resolution for the named display. For
@@ -122,6 +124,7 @@ public static class Utilities
 
         var logicalScreenHeight = GetDeviceCaps(hdc, (int)DeviceCap.VERTRES);
         var physicalScreenHeight = GetDeviceCaps(hdc, (int)DeviceCap.DESKTOPVERTRES);
+        DeleteDC(hdc);
         var screenScalingFactor = (float)physicalScreenHeight / (float)logicalScreenHeight;
         // Zero over zero yields NaN, for instance when no device context was created, so that case
         // falls back to a scale of 1.
@@ -142,15 +145,15 @@ public static class Utilities
     {
         var audioDevices = new List<AudioDevice>();
         
-        MMDeviceEnumerator Enumerator = new MMDeviceEnumerator();
+        using MMDeviceEnumerator Enumerator = new MMDeviceEnumerator();
         
         // Any failure here, including a role with no default endpoint, is reported as
         // NoAudioDevicesException. The original exception is dropped.
         try
         {
-            var communicationDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Communications);
-            var consoleDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Console);
-            var multimediaDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+            using var communicationDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Communications);
+            using var consoleDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Console);
+            using var multimediaDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
         
 
             // Only active endpoints of both directions are listed. Each endpoint is flagged
@@ -171,6 +174,7 @@ public static class Utilities
                     
 
                  });
+                device.Dispose();
                 
                 
             }
@@ -205,7 +209,7 @@ public static class Utilities
             $"-i dummy"
         };
 
-        var reader = StartEncoderProcess(input);
+        using var reader = StartEncoderProcess(input);
         
         List<DshowDevice> devices = new List<DshowDevice>();
 
@@ -353,6 +357,8 @@ public static class Utilities
                 if (worker.CancellationPending)
                 {
                     e.Cancel = true;
+                    process.Kill();
+                    process.Close();
                     worker.Dispose();
                     worker = null;
                     GC.Collect();
@@ -426,6 +432,7 @@ public static class Utilities
                         {
                             
                            Process.Kill();
+                           Process.WaitForExit();
                            killed++;
                         }
                         catch (Exception e)

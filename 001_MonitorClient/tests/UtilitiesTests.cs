@@ -88,23 +88,26 @@ public class UtilitiesTests
     }
 
     [Fact]
-    public void CancelledStreamReturnsProcessComplete()
+    public void CancelledStreamStopsTheEncoderAndReturnsProcessComplete()
     {
         var (result, _) = Stream(Endless, cancel: true);
 
-        Assert.Equal("Process Complete", result);
+        // Process.Kill signals and returns: the encoder is listed until it is reaped.
+        var stopped = SpinWait.SpinUntil(() => !EncoderListed(), 5000);
         Utilities.KillEncoderProcesses();
+        Assert.True(stopped);
+        Assert.Equal("Process Complete", result);
     }
 
     [Fact]
     public void KilledEncodersAreNoLongerRunning()
     {
-        Stream(Endless, cancel: true);
-        Assert.True(EncoderListed());
+        var streaming = Task.Run(() => Stream(Endless, cancel: false));
+        Assert.True(SpinWait.SpinUntil(EncoderListed, 5000));
 
         Utilities.KillEncoderProcesses();
 
-        // Process.Kill signals and returns: the encoder is listed until it is reaped.
+        Assert.Equal("Process Failed", streaming.Result.Result);
         Assert.True(SpinWait.SpinUntil(() => !EncoderListed(), 5000));
         Assert.Equal((false, "No processes running"), Utilities.IsEncoderRunning());
     }

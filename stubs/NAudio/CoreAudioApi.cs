@@ -13,7 +13,7 @@ public enum Role { Console, Multimedia, Communications }
 
 public enum DeviceState { Active = 1 }
 
-public class MMDevice
+public class MMDevice : IDisposable
 {
     internal MMDevice(string id, string deviceFriendlyName, DataFlow dataFlow)
     {
@@ -25,9 +25,13 @@ public class MMDevice
     public string ID { get; }
     public string DeviceFriendlyName { get; }
     public DataFlow DataFlow { get; }
+
+    public void Dispose()
+    {
+    }
 }
 
-public class MMDeviceEnumerator
+public class MMDeviceEnumerator : IDisposable
 {
     private const int ElementNotFound = unchecked((int)0x80070490);
 
@@ -40,6 +44,10 @@ public class MMDeviceEnumerator
     public List<MMDevice> EnumerateAudioEndPoints(DataFlow dataFlow, DeviceState stateMask)
     {
         return ReadEndpoints().Where(device => dataFlow == DataFlow.All || device.DataFlow == dataFlow).ToList();
+    }
+
+    public void Dispose()
+    {
     }
 
     private static List<MMDevice> ReadEndpoints()
