@@ -39,7 +39,7 @@ namespace Monitor.ShellEventHook.Utils
             }
             catch (Exception ex)
             {
-                return processName.ToLower().Trim();
+                return processName?.ToLower().Trim();
             }
         }
         
@@ -144,7 +144,7 @@ namespace Monitor.ShellEventHook.Utils
         {
             if (!string.IsNullOrEmpty(url))
             {
-                if (Regex.IsMatch(url, "^http?|ftp?://"))
+                if (Regex.IsMatch(url, "^(https?|ftp)://"))
                 {
                     if (url.IndexOf('/') != -1)
                     {
@@ -170,7 +170,7 @@ namespace Monitor.ShellEventHook.Utils
                         url = url.Substring(0, url.IndexOf('/'));
                     }
                 }
-                if (Regex.IsMatch(url, "^www?"))
+                if (Regex.IsMatch(url, "^www\\d*\\."))
                 {
                     url = url.Substring(url.IndexOf(".") + 1, url.Length - url.IndexOf(".") - 1);
                 }
@@ -187,7 +187,7 @@ namespace Monitor.ShellEventHook.Utils
             if (!string.IsNullOrEmpty(url))
             {
                 url = url.ToLower().Trim();
-                if (Regex.IsMatch(url, "^http?|ftp?://"))
+                if (Regex.IsMatch(url, "^(https?|ftp)://"))
                 {
                     if (url.IndexOf('/') != -1)
                     {
@@ -261,8 +261,8 @@ namespace Monitor.ShellEventHook.Utils
                         }
 
                         // A numeric last segment, for example "3.14", or one containing spaces
-                        // marks search text rather than a host.
-                        if (double.TryParse(segmentList[segmentList.Length-1], out var value))
+                        // marks search text rather than a host. Four numbers are an IP address.
+                        if (double.TryParse(segmentList[segmentList.Length-1], out var value) && !Regex.IsMatch(url, "^\\d+(\\.\\d+){3}$"))
                         {
                             return "NewTab";
                         }
@@ -280,7 +280,7 @@ namespace Monitor.ShellEventHook.Utils
                         }
                     }
                 }
-                if (Regex.IsMatch(url, "^www?"))
+                if (Regex.IsMatch(url, "^www\\d*\\."))
                 {
                     url = url.Substring(url.IndexOf(".") + 1, url.Length - url.IndexOf(".") - 1);
                 }
