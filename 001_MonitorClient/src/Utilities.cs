@@ -105,7 +105,7 @@ public static class Utilities
         var desktop = g.GetHdc();
         var logicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.VERTRES);
         var physicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.DESKTOPVERTRES);
-        var screenScalingFactor = (float)physicalScreenHeight / (float)logicalScreenHeight;
+        var screenScalingFactor = (float)physicalScreenHeight / logicalScreenHeight;
         return screenScalingFactor;
 
     }
@@ -125,7 +125,7 @@ public static class Utilities
         var logicalScreenHeight = GetDeviceCaps(hdc, (int)DeviceCap.VERTRES);
         var physicalScreenHeight = GetDeviceCaps(hdc, (int)DeviceCap.DESKTOPVERTRES);
         DeleteDC(hdc);
-        var screenScalingFactor = (float)physicalScreenHeight / (float)logicalScreenHeight;
+        var screenScalingFactor = (float)physicalScreenHeight / logicalScreenHeight;
         // Zero over zero yields NaN, for instance when no device context was created, so that case
         // falls back to a scale of 1.
         return float.IsNaN(screenScalingFactor) ? 1:screenScalingFactor;
@@ -145,23 +145,23 @@ public static class Utilities
     {
         var audioDevices = new List<AudioDevice>();
         
-        using MMDeviceEnumerator Enumerator = new MMDeviceEnumerator();
+        using MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
         
         // Any failure here, including a role with no default endpoint, is reported as
         // NoAudioDevicesException. The original exception is dropped.
         try
         {
-            using var communicationDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Communications);
-            using var consoleDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Console);
-            using var multimediaDevice = Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+            using var communicationDevice = enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Communications);
+            using var consoleDevice = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Console);
+            using var multimediaDevice = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
         
 
             // Only active endpoints of both directions are listed. Each endpoint is flagged
             // against the three role defaults by comparing IDs.
-            var ia = Enumerator.EnumerateAudioEndPoints(DataFlow.All, DeviceState.Active);
+            var activeDevices = enumerator.EnumerateAudioEndPoints(DataFlow.All, DeviceState.Active);
             
         
-            foreach (var device in ia)
+            foreach (var device in activeDevices)
             {
                 audioDevices.Add(new AudioDevice
                  {
@@ -180,7 +180,7 @@ public static class Utilities
             }
 
         }
-        catch (Exception e)
+        catch (Exception)
         {
             throw new NoAudioDevicesException();
         }
@@ -223,12 +223,12 @@ public static class Utilities
             Console.WriteLine(line);
             
             
-            if (line.ToString().StartsWith("[dshow"))
+            if (line.StartsWith("[dshow"))
             {
           
                 // Once an "(audio)" line is seen, every later device is classified as audio.
                 // Nothing switches back to video.
-                if (line.ToString().EndsWith("(audio)"))
+                if (line.EndsWith("(audio)"))
                 {
                     defaultType = 2;
                     defaultTypeName = "audio";
@@ -299,13 +299,13 @@ public static class Utilities
     /// Encodes the text as UTF-8 and converts it to ISO-8859-1. Characters outside Latin-1 do not
     /// survive the round trip.
     /// </summary>
-    private static string Convert(string unicodestring)
+    private static string Convert(string text)
     {
-        Encoding Unicode = Encoding.GetEncoding("ISO-8859-1");
-        Encoding Iso = Encoding.UTF8;
-        var unicodeBytes = Iso.GetBytes(unicodestring);
-        var isoBytes = Encoding.Convert(Iso, Unicode, unicodeBytes);
-        return Unicode.GetString(isoBytes);
+        Encoding iso = Encoding.GetEncoding("ISO-8859-1");
+        Encoding utf8 = Encoding.UTF8;
+        var utf8Bytes = utf8.GetBytes(text);
+        var isoBytes = Encoding.Convert(utf8, iso, utf8Bytes);
+        return iso.GetString(isoBytes);
     }
     
     /// <summary>
@@ -326,7 +326,7 @@ public static class Utilities
 
             Process process = new Process();
 
-            process.StartInfo.FileName = GetEncoderDirectory();
+            process.StartInfo.FileName = GetEncoderPath();
 
             StringBuilder argsBuilder = new StringBuilder();
             foreach (string arg in input)
@@ -388,7 +388,7 @@ public static class Utilities
 
 
     /// <summary>
-    ///     Kill al ixrivex_encoder processes
+    ///     Kill all ixrivex_encoder processes
     /// </summary>
     public static void KillEncoderProcesses()
     {
@@ -397,11 +397,11 @@ public static class Utilities
         try
         {
             Process[] processes = Process.GetProcesses();
-            foreach (var Process in processes)
+            foreach (var process in processes)
             {
-                if (Process.ProcessName == "ixrivex_encoder")
+                if (process.ProcessName == "ixrivex_encoder")
                 {
-                    Process.Kill();
+                    process.Kill();
                 }
             }
         }
@@ -425,14 +425,14 @@ public static class Utilities
                     
                     int killed = 0;
                     //try to kill processes
-                    foreach (var Process in processes)
+                    foreach (var process in processes)
                     {
                         // Each kill has its own try, so one failure does not stop the others.
                         try
                         {
                             
-                           Process.Kill();
-                           Process.WaitForExit();
+                           process.Kill();
+                           process.WaitForExit();
                            killed++;
                         }
                         catch (Exception e)
@@ -444,10 +444,10 @@ public static class Utilities
                     if(killed > 0)
                     {
                          //check for existing processes again
-                        var exisitingProcesses = Process.GetProcesses().Where(p => p.ProcessName == "ixrivex_encoder")
+                        var existingProcess = Process.GetProcesses().Where(p => p.ProcessName == "ixrivex_encoder")
                             .FirstOrDefault();
 
-                        if (exisitingProcesses != null)
+                        if (existingProcess != null)
                         {
                             return (true, "Killed some user processes but there are still encoder processes running");
                         }
@@ -470,16 +470,16 @@ public static class Utilities
     /// <summary>
     /// The path depends on the current working directory, not on the executable's location.
     /// </summary>
-    private static string GetEncoderDirectory()
+    private static string GetEncoderPath()
     {
         return $"{Environment.CurrentDirectory}\\encoder\\ixrivex_encoder.exe";
     }
 
     public static bool IsEncoderPresent()
     {
-        // Must match the path built in GetEncoderDirectory.
-        string processDirectory = $"{Environment.CurrentDirectory}\\encoder\\ixrivex_encoder.exe";
-        return File.Exists(processDirectory);
+        // Must match the path built in GetEncoderPath.
+        string encoderPath = $"{Environment.CurrentDirectory}\\encoder\\ixrivex_encoder.exe";
+        return File.Exists(encoderPath);
     }
     /// <summary>
     /// Start a new DShow Encoder process reader and return the reader
@@ -493,7 +493,7 @@ public static class Utilities
         
         Process process = new Process();
 
-        process.StartInfo.FileName = GetEncoderDirectory();
+        process.StartInfo.FileName = GetEncoderPath();
         
         StringBuilder argsBuilder = new StringBuilder();
         foreach (string line in input)
