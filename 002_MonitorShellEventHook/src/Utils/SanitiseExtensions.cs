@@ -37,7 +37,7 @@ namespace Monitor.ShellEventHook.Utils
 
                 return processName.ToLower().Trim();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return processName?.ToLower().Trim();
             }
@@ -79,13 +79,13 @@ namespace Monitor.ShellEventHook.Utils
                             {
 
                                 int length = applicationTitle.LastIndexOf('|');
-                                return applicationTitle = applicationTitle.Substring(0, length);
+                                return applicationTitle.Substring(0, length);
                             }
                         }
                         else if (applicationTitle.LastIndexOf('\\') > 0)
                         {
                             int length = applicationTitle.Length - applicationTitle.LastIndexOf('\\');
-                            return applicationTitle = applicationTitle.Substring(applicationTitle.LastIndexOf('\\'), length).Replace("\\", string.Empty).Replace(".exe", string.Empty).Trim();
+                            return applicationTitle.Substring(applicationTitle.LastIndexOf('\\'), length).Replace("\\", string.Empty).Replace(".exe", string.Empty).Trim();
 
                         }
                     }                    
@@ -94,7 +94,7 @@ namespace Monitor.ShellEventHook.Utils
                 // value.
                 return applicationTitle;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return applicationTitle;
             }
@@ -134,7 +134,7 @@ namespace Monitor.ShellEventHook.Utils
 
                 return windowTitle;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return windowTitle;
             }
@@ -148,14 +148,14 @@ namespace Monitor.ShellEventHook.Utils
                 {
                     if (url.IndexOf('/') != -1)
                     {
-                        string temp_substring = url.Substring(url.IndexOf("//") + 2, url.Length - url.IndexOf("//") - 2);
-                        if (temp_substring.IndexOf('/') != -1)
+                        string hostAndPath = url.Substring(url.IndexOf("//") + 2, url.Length - url.IndexOf("//") - 2);
+                        if (hostAndPath.IndexOf('/') != -1)
                         {
-                            url = temp_substring.Substring(0, temp_substring.IndexOf('/'));
+                            url = hostAndPath.Substring(0, hostAndPath.IndexOf('/'));
                         }
                         else
                         {
-                            url = temp_substring;
+                            url = hostAndPath;
                         }
                     }
                 }
@@ -191,14 +191,14 @@ namespace Monitor.ShellEventHook.Utils
                 {
                     if (url.IndexOf('/') != -1)
                     {
-                        string temp_substring = url.Substring(url.IndexOf("//") + 2, url.Length - url.IndexOf("//") - 2);
-                        if (temp_substring.IndexOf('/') != -1)
+                        string hostAndPath = url.Substring(url.IndexOf("//") + 2, url.Length - url.IndexOf("//") - 2);
+                        if (hostAndPath.IndexOf('/') != -1)
                         {
-                            url = temp_substring.Substring(0, temp_substring.IndexOf('/'));
+                            url = hostAndPath.Substring(0, hostAndPath.IndexOf('/'));
                         }
                         else
                         {
-                            url = temp_substring;
+                            url = hostAndPath;
                         }
                     }
                 }
@@ -262,7 +262,7 @@ namespace Monitor.ShellEventHook.Utils
 
                         // A numeric last segment, for example "3.14", or one containing spaces
                         // marks search text rather than a host. Four numbers are an IP address.
-                        if (double.TryParse(segmentList[segmentList.Length-1], out var value) && !Regex.IsMatch(url, "^\\d+(\\.\\d+){3}$"))
+                        if (double.TryParse(segmentList[segmentList.Length-1], out _) && !Regex.IsMatch(url, "^\\d+(\\.\\d+){3}$"))
                         {
                             return "NewTab";
                         }
