@@ -477,9 +477,7 @@ public static class Utilities
 
     public static bool IsEncoderPresent()
     {
-        // Must match the path built in GetEncoderPath.
-        string encoderPath = $"{Environment.CurrentDirectory}\\encoder\\ixrivex_encoder.exe";
-        return File.Exists(encoderPath);
+        return File.Exists(GetEncoderPath());
     }
     /// <summary>
     /// Start a new DShow Encoder process reader and return the reader
